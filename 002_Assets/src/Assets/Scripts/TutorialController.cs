@@ -126,7 +126,7 @@ namespace DefaultNamespace
             yield return WaitForPlacementStep(InfluencerKind.Repulsor);
 
             ShowHint(slideText);
-            yield return WaitForPlacementStep(InfluencerKind.Slider);
+            yield return WaitForPlacementStep(InfluencerKind.Slide);
 
             _placementInput.SetPlacementValidator(null);
             SetTutorialState(true, true);

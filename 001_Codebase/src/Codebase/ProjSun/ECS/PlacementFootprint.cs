@@ -2,6 +2,20 @@ using Unity.Mathematics;
 using Unity.Transforms;
 
 namespace ProjSun.ECS.Components {
+    public enum PlacementFootprintShape {
+        Circle,
+        Box,
+    }
+
+    // The ground area a placed influencer occupies; no two placements may overlap.
+    public struct PlacementFootprint : Unity.Entities.IComponentData {
+        public PlacementFootprintShape Shape;
+        public float Radius;
+        public float HalfWidth;
+        public float HalfLength;
+        public float ForwardOffset;
+    }
+
     public static class PlacementOverlapUtility {
         private const float SeparationEpsilon = 0.0001f;
 

@@ -45,9 +45,9 @@ namespace ProjSun.Gameplay
             _iceSlideUses    = _iceSlideIcon.transform.Find("Uses").gameObject.GetComponent<TMPro.TextMeshProUGUI>();
 
             // Wire Button components for click detection
-            WireButton(_bearIcon,        InfluencerKind.Attracting);
-            WireButton(_killerWhaleIcon, InfluencerKind.Repelling);
-            WireButton(_iceSlideIcon,    InfluencerKind.Sliding  );
+            WireButton(_bearIcon,        InfluencerKind.Attractor);
+            WireButton(_killerWhaleIcon, InfluencerKind.Repulsor);
+            WireButton(_iceSlideIcon,    InfluencerKind.Slide  );
             WireButton(_resetButton,     () => Scene.SceneTransitionManager.Instance.RestartCurrentScene());
 
             // Find the placement bridge in the scene and subscribe to selection changes
@@ -120,17 +120,17 @@ namespace ProjSun.Gameplay
         {
             if (_bearIcon != null)
             {
-                _bearIcon.color = selected == InfluencerKind.Attracting ? SelectedColor : DeselectedColor;
+                _bearIcon.color = selected == InfluencerKind.Attractor ? SelectedColor : DeselectedColor;
             }
 
             if (_killerWhaleIcon != null)
             {
-                _killerWhaleIcon.color = selected == InfluencerKind.Repelling ? SelectedColor : DeselectedColor;
+                _killerWhaleIcon.color = selected == InfluencerKind.Repulsor ? SelectedColor : DeselectedColor;
             }
 
             if (_iceSlideIcon != null)
             {
-                _iceSlideIcon.color = selected == InfluencerKind.Sliding ? SelectedColor : DeselectedColor;
+                _iceSlideIcon.color = selected == InfluencerKind.Slide ? SelectedColor : DeselectedColor;
             }
         }
     }
