@@ -137,7 +137,7 @@ namespace Unity.Collections
 
     public struct NativeParallelMultiHashMapIterator<TKey> where TKey : struct
     {
-        internal TKey Key;
+        internal object Values;
         internal int Index;
     }
 
@@ -165,13 +165,14 @@ namespace Unity.Collections
 
         public bool TryGetFirstValue(TKey key, out TValue item, out NativeParallelMultiHashMapIterator<TKey> it)
         {
-            it = new NativeParallelMultiHashMapIterator<TKey> { Key = key, Index = 0 };
+            _buckets.TryGetValue(key, out List<TValue> values);
+            it = new NativeParallelMultiHashMapIterator<TKey> { Values = values, Index = 0 };
             return TryGetNextValue(out item, ref it);
         }
 
         public bool TryGetNextValue(out TValue item, ref NativeParallelMultiHashMapIterator<TKey> it)
         {
-            if (_buckets.TryGetValue(it.Key, out List<TValue> values) && it.Index < values.Count)
+            if (it.Values is List<TValue> values && it.Index < values.Count)
             {
                 item = values[it.Index++];
                 return true;

@@ -74,16 +74,55 @@ namespace Unity.Entities
             _matches.Clear();
             foreach (int index in _structural)
             {
-                if (mustBeEnabled.All(store => store.Enabled[index])
-                    && mustBeDisabled.All(store => !store.Enabled[index])
-                    && none.All(store => !store.Has[index] || !store.Enabled[index])
-                    && (any.Length == 0 || any.Any(store => store.Has[index] && (!store.Enableable || store.Enabled[index]))))
+                if (Matches(index, mustBeEnabled, mustBeDisabled, none, any))
                 {
                     _matches.Add(index);
                 }
             }
 
             return _matches;
+        }
+
+        private static bool Matches(int index, ComponentStore[] mustBeEnabled, ComponentStore[] mustBeDisabled, ComponentStore[] none, ComponentStore[] any)
+        {
+            foreach (ComponentStore store in mustBeEnabled)
+            {
+                if (!store.Enabled[index])
+                {
+                    return false;
+                }
+            }
+
+            foreach (ComponentStore store in mustBeDisabled)
+            {
+                if (store.Enabled[index])
+                {
+                    return false;
+                }
+            }
+
+            foreach (ComponentStore store in none)
+            {
+                if (store.Has[index] && store.Enabled[index])
+                {
+                    return false;
+                }
+            }
+
+            if (any.Length == 0)
+            {
+                return true;
+            }
+
+            foreach (ComponentStore store in any)
+            {
+                if (store.Has[index] && (!store.Enableable || store.Enabled[index]))
+                {
+                    return true;
+                }
+            }
+
+            return false;
         }
 
         private IEnumerable<ComponentStore> Stores(Type[] types) => types.Select(_world.Store);
