@@ -94,7 +94,7 @@ internal static class Program
             authoring.TotalCount = spawnCount;
         }
 
-        Content(subScene, "Goal", GoalPosition).AddComponent<LevelTargetAuthoring>().Radius = 6f;
+        Content(subScene, "Goal", GoalPosition).AddComponent<LevelTargetAuthoring>().Radius = 12f;
         var prefabs = Content(subScene, "PlacementPrefabs", Vector3.zero).AddComponent<PlacementPrefabsAuthoring>();
         prefabs.AttractorPrefab = _attractor;
         prefabs.RepulsorPrefab = _repulsor;

@@ -102,11 +102,6 @@ namespace UnityEngine
             GuiHost.BeginFrame();
             Engine.SendToStarted("OnGUI");
             Engine.FlushDestroyQueue();
-            if (Application.QuitRequested)
-            {
-                Engine.SendToActive("OnApplicationQuit");
-                Console.Out.WriteLine("[Player] Application.Quit");
-            }
         }
 
         public static void Frames(int count)
@@ -125,6 +120,12 @@ namespace UnityEngine
             while (!Application.QuitRequested && (line = script.ReadLine()) != null)
             {
                 Execute(line);
+            }
+
+            if (Application.QuitRequested)
+            {
+                Engine.SendToActive("OnApplicationQuit");
+                Console.Out.WriteLine("[Player] Application.Quit");
             }
         }
 
@@ -243,6 +244,14 @@ namespace UnityEngine
                         case Button button:
                             output.WriteLine($"[Screen] button {go.name}: {(button.interactable ? "interactable" : "not interactable")}");
                             break;
+                    }
+                }
+
+                foreach (Renderer renderer in go.Components.OfType<Renderer>().Where(renderer => renderer.enabled && renderer.sharedMaterial != null))
+                {
+                    if (renderer.sharedMaterial.HasProperty("_Color"))
+                    {
+                        output.WriteLine($"[Screen] renderer {go.name}: {renderer.sharedMaterial.GetColor("_Color")}");
                     }
                 }
             }
