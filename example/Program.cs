@@ -75,8 +75,8 @@ internal static class Program
         camera.AddComponent<RtsCameraController>();
         new GameObject("Placement").AddComponent<PlacementInputBridge>();
 
-        AddTerrain("Land", false, new Vector2(-12f, -28f), new Vector2(12f, -28f), new Vector2(12f, 28f), new Vector2(-12f, 28f));
-        AddTerrain("Rock", true, new Vector2(5f, -4f), new Vector2(9f, -4f), new Vector2(9f, 4f), new Vector2(5f, 4f));
+        AddTerrain("Land", false, 0f, new Vector2(-12f, -28f), new Vector2(12f, -28f), new Vector2(12f, 28f), new Vector2(-12f, 28f));
+        AddTerrain("Rock", true, 1f, new Vector2(5f, -4f), new Vector2(9f, -4f), new Vector2(9f, 4f), new Vector2(5f, 4f));
 
         var subScene = new GameObject("SubScene").AddComponent<SubScene>();
         GameObject spawner = Content(subScene, "Spawner", SpawnerPosition);
@@ -162,11 +162,12 @@ internal static class Program
         return go;
     }
 
-    private static void AddTerrain(string name, bool isObstacle, params Vector2[] points)
+    private static void AddTerrain(string name, bool isObstacle, float heightOffset, params Vector2[] points)
     {
         var terrain = new GameObject(name).AddComponent<Terrain>();
         terrain.Points = points;
         terrain.IsObstacle = isObstacle;
+        terrain.HeightOffset = heightOffset;
     }
 
     private static GameObject Child(GameObject parent, string name, params Type[] components)
