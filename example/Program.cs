@@ -216,6 +216,7 @@ internal static class Program
         float minZ = all.Min(p => p.y) - 2f, maxZ = all.Max(p => p.y) + 2f;
         const float cell = 2f;
         int columns = (int)Math.Ceiling((maxX - minX) / cell), rows = (int)Math.Ceiling((maxZ - minZ) / cell);
+        Console.Out.WriteLine($"[Map] x {minX}..{maxX}, z {maxZ}..{minZ} (top to bottom), {cell} m a cell");
         var grid = new char[rows, columns];
         for (int row = 0; row < rows; row++)
         {

@@ -29,6 +29,10 @@ namespace ProjSun.Tests.Game
         public static string[] Screens(string output) =>
             output.Split("[Screen] scene ").Skip(1).Select(screen => "[Screen] scene " + screen).ToArray();
 
+        // The output of each `map` command, in order.
+        public static string[] Maps(string output) =>
+            output.Split("[Map] x ").Skip(1).Select(map => string.Concat(Regex.Matches(map, @"\[Map\] .*\n"))).ToArray();
+
         // The obstacle panel's Uses texts: attractors, repulsors, slides left.
         public static string[] Uses(string screen) =>
             Regex.Matches(screen, @"text Uses: (\d+)").Select(match => match.Groups[1].Value).ToArray();
