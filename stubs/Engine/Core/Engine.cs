@@ -38,21 +38,24 @@ namespace UnityEngine
 
         internal static int NextSequence() => ++_sequence;
 
-        // Destroys every object and starts over with an empty active scene (the player's start, and tests).
+        // Every object vanishes (no messages, as when the player exits) and an empty active scene starts (tests).
         internal static void Reset()
         {
-            foreach (GameObject go in _objects.ToArray())
+            foreach (GameObject go in _objects)
             {
-                if (go.transform.parent == null)
+                foreach (Component component in go.Components)
                 {
-                    DestroyNow(go);
+                    component.IsDestroyed = true;
                 }
+
+                go.IsDestroyed = true;
             }
 
             _objects.Clear();
             _destroyQueue.Clear();
             _coroutines.Clear();
             _sceneLoads.Clear();
+            SceneManager.ClearListeners();
             ActiveScene = new SceneData { Name = "Untitled" };
             DontDestroyScene = new SceneData { Name = "DontDestroyOnLoad" };
             SceneBeingBuilt = null;

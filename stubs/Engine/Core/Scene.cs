@@ -114,6 +114,11 @@ namespace UnityEngine.SceneManagement
             Engine.MoveToScene(go, scene.Data);
         }
 
+        internal static void ClearListeners()
+        {
+            sceneLoaded = null;
+        }
+
         internal static void RaiseSceneLoaded(Scene scene, LoadSceneMode mode)
         {
             sceneLoaded?.Invoke(scene, mode);
