@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using ProjSun.ECS.Authoring;
 using ProjSun.ECS.Components;
 using Unity.Entities;
+using Unity.Mathematics;
 using Unity.Scenes;
 using UnityEngine;
 using Xunit;
@@ -73,6 +75,32 @@ namespace ProjSun.Tests.Ecs
             return this;
         }
 
+        // A spawner that never spawns (rate 0): it bakes the Penguin prefab that Penguin() instantiates.
+        public Level PenguinPrefab()
+        {
+            var spawner = Author<GameSpawnerAuthoring>("Spawner", Vector3.zero);
+            spawner.PenguinPrefab = Prefab<PenguinAuthoring>("Penguin");
+            spawner.SpawnRate = 0f;
+            return this;
+        }
+
+        // A penguin instantiated from the baked prefab, as the spawners do, at (x, 0, z) heading +z.
+        public Entity Penguin(float x, float z, float speed = 0f)
+        {
+            using EntityQuery prefabs = Em.CreateEntityQuery(typeof(PenguinTag), typeof(Prefab));
+            Entity penguin = Em.Instantiate(prefabs.GetSingletonEntity());
+            Set(penguin, new LogicalPosition { Value = new float3(x, 0f, z) });
+            Set(penguin, new MoveSpeed { Value = speed });
+            return penguin;
+        }
+
+        // TutorialRuntimeState as the tutorial sets it.
+        public Level Tutorial(bool spawning, bool simulation)
+        {
+            Em.AddComponentData(Em.CreateEntity(), new TutorialRuntimeState { AllowSpawning = spawning, AllowPenguinSimulation = simulation });
+            return this;
+        }
+
         public Level Step(int frames = 1)
         {
             for (int i = 0; i < frames; i++)
@@ -88,6 +116,27 @@ namespace ProjSun.Tests.Ecs
             using EntityQuery query = Em.CreateEntityQuery(ComponentType.ReadOnly<T>());
             return query.ToEntityArray(Unity.Collections.Allocator.Temp).ToArray();
         }
+
+        // What the engine writes to Console.Out while the action runs.
+        public static string Output(Action action)
+        {
+            TextWriter console = Console.Out;
+            var output = new StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+
+            return output.ToString();
+        }
+
+        public static void Near(float3 expected, float3 actual, float tolerance = 1e-4f) =>
+            Assert.True(math.distance(expected, actual) < tolerance, $"expected {expected}, got {actual}");
 
         public T Get<T>(Entity entity) where T : unmanaged, IComponentData => Em.GetComponentData<T>(entity);
 

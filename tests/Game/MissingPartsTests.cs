@@ -1,11 +1,10 @@
-using System;
-using System.IO;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using DefaultNamespace;
 using ProjSun.ECS.Authoring;
 using ProjSun.ECS.Components;
 using ProjSun.Scene;
+using ProjSun.Tests.Ecs;
 using UI;
 using Unity.Entities;
 using Unity.Scenes;
@@ -18,28 +17,11 @@ namespace ProjSun.Tests.Game
     [Collection("Engine")]
     public class MissingPartsTests
     {
-        private static string Capture(Action run)
-        {
-            TextWriter console = Console.Out;
-            var output = new StringWriter();
-            Console.SetOut(output);
-            try
-            {
-                run();
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-
-            return output.ToString();
-        }
-
         [Fact]
         public void MenuAndBackButtonsLogAnErrorWithoutASceneTransitionManager()
         {
             Player.Reset();
-            string output = Capture(() =>
+            string output = Level.Output(() =>
             {
                 new GameObject("Menu").AddComponent<MainMenuUI>().StartLevelOne();
                 new GameObject("BackToMenu").AddComponent<BackToMenuButton>().GoToMainMenu();
@@ -61,7 +43,7 @@ namespace ProjSun.Tests.Game
                 typeof(SceneTransitionManager).GetField("loadingRoot", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(manager, loading);
             });
 
-            string output = Capture(() =>
+            string output = Level.Output(() =>
             {
                 Player.Start();
                 SceneTransitionManager.Instance.LoadScene("Nowhere");
@@ -89,7 +71,7 @@ namespace ProjSun.Tests.Game
                 subScene.SceneContent.AddRange(new[] { spawner, goal });
             });
 
-            string output = Capture(() =>
+            string output = Level.Output(() =>
             {
                 Player.Start();
                 Player.Frames(2);
