@@ -5,13 +5,9 @@ namespace Unity.Jobs
 {
     public struct JobHandle
     {
-        public bool IsCompleted => true;
-
         public void Complete()
         {
         }
-
-        public static JobHandle CombineDependencies(JobHandle a, JobHandle b) => default;
     }
 
     public interface IJob

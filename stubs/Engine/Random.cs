@@ -13,10 +13,5 @@ namespace UnityEngine
 
         // Uniform in [min, max), like Unity's int overload.
         public static int Range(int min, int max) => max > min ? s_source.Next(min, max) : min;
-
-        public static void InitState(int seed)
-        {
-            s_source = new System.Random(seed);
-        }
     }
 }

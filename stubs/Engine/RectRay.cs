@@ -53,8 +53,6 @@ namespace UnityEngine
             set => m_direction = value.normalized;
         }
 
-        public Vector3 GetPoint(float distance) => m_origin + m_direction * distance;
-
         public override string ToString() => $"Origin: {m_origin}, Dir: {m_direction}";
     }
 }

@@ -84,13 +84,6 @@ namespace Unity.Entities
         }
 
         public bool HasComponent(Entity entity) => _world.EntityManager.HasComponent<T>(entity);
-
-        public bool TryGetComponent(Entity entity, out T component)
-        {
-            bool has = HasComponent(entity);
-            component = has ? this[entity] : default;
-            return has;
-        }
     }
 
     public struct DynamicBuffer<T> where T : unmanaged

@@ -188,9 +188,5 @@ namespace Unity.Entities
         public void CompleteDependencyBeforeRW<T>()
         {
         }
-
-        public void CompleteAllTrackedJobs()
-        {
-        }
     }
 }

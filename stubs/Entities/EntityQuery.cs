@@ -8,14 +8,6 @@ using Unity.Collections;
 
 namespace Unity.Entities
 {
-    [Flags]
-    public enum EntityQueryOptions
-    {
-        Default = 0,
-        IncludePrefab = 1,
-        IncludeDisabledEntities = 2,
-    }
-
     public class EntityQueryDesc
     {
         public ComponentType[] All = Array.Empty<ComponentType>();
@@ -23,7 +15,6 @@ namespace Unity.Entities
         public ComponentType[] None = Array.Empty<ComponentType>();
         public ComponentType[] Disabled = Array.Empty<ComponentType>();
         public ComponentType[] Present = Array.Empty<ComponentType>();
-        public EntityQueryOptions Options = EntityQueryOptions.Default;
     }
 
     public sealed class EntityQuery : IDisposable
@@ -50,8 +41,8 @@ namespace Unity.Entities
             _disabled = Types(desc.Disabled);
             _present = Types(desc.Present);
             Type[] asked = _all.Concat(_any).Concat(_present).ToArray();
-            _includePrefab = asked.Contains(typeof(Prefab)) || desc.Options.HasFlag(EntityQueryOptions.IncludePrefab);
-            _includeDisabled = asked.Contains(typeof(Disabled)) || desc.Options.HasFlag(EntityQueryOptions.IncludeDisabledEntities);
+            _includePrefab = asked.Contains(typeof(Prefab));
+            _includeDisabled = asked.Contains(typeof(Disabled));
         }
 
         // Entity indices that match, in index order (stable between calls).
@@ -218,7 +209,6 @@ namespace Unity.Entities
         private readonly List<ComponentType> _none = new List<ComponentType>();
         private readonly List<ComponentType> _disabled = new List<ComponentType>();
         private readonly List<ComponentType> _present = new List<ComponentType>();
-        private EntityQueryOptions _options;
 
         internal World BoundWorld;
 
@@ -252,12 +242,6 @@ namespace Unity.Entities
 
         public EntityQueryBuilder WithPresent<T1>() => With(_present, typeof(T1));
 
-        public EntityQueryBuilder WithOptions(EntityQueryOptions options)
-        {
-            _options = options;
-            return this;
-        }
-
         private EntityQueryDesc Desc() => new EntityQueryDesc
         {
             All = _all.ToArray(),
@@ -265,7 +249,6 @@ namespace Unity.Entities
             None = _none.ToArray(),
             Disabled = _disabled.ToArray(),
             Present = _present.ToArray(),
-            Options = _options,
         };
 
         public EntityQuery Build(ref SystemState state) => new EntityQuery(state.World, Desc());

@@ -79,8 +79,6 @@ namespace Unity.Entities
 
         protected World World { get; }
 
-        public IEnumerable<Type> SystemTypes => _systems.Select(entry => entry.State.SystemType);
-
         internal void Add(Type systemType) => _types.Add(systemType);
 
         // Orders by UpdateBefore/UpdateAfter; among systems free to go next, by type name. Then OnCreate each.

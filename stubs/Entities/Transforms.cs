@@ -10,14 +10,10 @@ namespace Unity.Transforms
         public quaternion Rotation;
         public float Scale;
 
-        public static LocalTransform Identity => new LocalTransform { Rotation = quaternion.identity, Scale = 1f };
-
         public static LocalTransform FromPositionRotationScale(float3 position, quaternion rotation, float scale)
         {
             return new LocalTransform { Position = position, Rotation = rotation, Scale = scale };
         }
-
-        public static LocalTransform FromPosition(float3 position) => FromPositionRotationScale(position, quaternion.identity, 1f);
     }
 
     public struct LocalToWorld : IComponentData

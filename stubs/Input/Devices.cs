@@ -45,11 +45,6 @@ namespace UnityEngine.InputSystem
         public KeyControl rightShiftKey => _keys["rightShift"];
         public KeyControl leftAltKey => _keys["leftAlt"];
         public KeyControl rightAltKey => _keys["rightAlt"];
-        public KeyControl digit1Key => _keys["1"];
-        public KeyControl digit2Key => _keys["2"];
-        public KeyControl digit3Key => _keys["3"];
-        public KeyControl escapeKey => _keys["escape"];
-
         internal IEnumerable<KeyControl> allKeys => _keys.Values;
 
         // A key by its control name, any case ("q", "1", "f3", "escape", "leftArrow" or "leftarrow"); null if none.

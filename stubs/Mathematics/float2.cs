@@ -23,8 +23,6 @@ namespace Unity.Mathematics
             y = v;
         }
 
-        public float2 yx => new float2(y, x);
-
         public static float2 operator +(float2 a, float2 b) => new float2(a.x + b.x, a.y + b.y);
         public static float2 operator -(float2 a, float2 b) => new float2(a.x - b.x, a.y - b.y);
         public static float2 operator *(float2 a, float2 b) => new float2(a.x * b.x, a.y * b.y);

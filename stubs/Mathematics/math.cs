@@ -42,8 +42,6 @@ namespace Unity.Mathematics
         public static float sin(float x) => MathF.Sin(x);
         public static float cos(float x) => MathF.Cos(x);
         public static float radians(float degrees) => degrees * (PI / 180f);
-        public static float degrees(float radians) => radians * (180f / PI);
-
         public static float dot(float2 a, float2 b) => a.x * b.x + a.y * b.y;
         public static float dot(float3 a, float3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
         public static float dot(float4 a, float4 b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
@@ -85,12 +83,8 @@ namespace Unity.Mathematics
 
         public static bool all(bool2 b) => b.x && b.y;
         public static bool all(bool3 b) => b.x && b.y && b.z;
-        public static bool any(bool2 b) => b.x || b.y;
-        public static bool any(bool3 b) => b.x || b.y || b.z;
 
         public static float3 up() => new float3(0f, 1f, 0f);
-        public static float3 forward() => new float3(0f, 0f, 1f);
-
         // Hamilton product: the result applies b first, then a.
         public static quaternion mul(quaternion a, quaternion b)
         {
@@ -108,25 +102,6 @@ namespace Unity.Mathematics
             float3 t = 2f * cross(u, v);
             return v + q.value.w * t + cross(u, t);
         }
-
-        public static quaternion inverse(quaternion q)
-        {
-            float4 v = q.value;
-            return new quaternion(new float4(-v.x, -v.y, -v.z, v.w) / dot(v, v));
-        }
-
-        public static float4 mul(float4x4 m, float4 v)
-        {
-            return m.c0 * v.x + m.c1 * v.y + m.c2 * v.z + m.c3 * v.w;
-        }
-
-        public static float4x4 mul(float4x4 a, float4x4 b)
-        {
-            return new float4x4(mul(a, b.c0), mul(a, b.c1), mul(a, b.c2), mul(a, b.c3));
-        }
-
-        // Transforms a point (w = 1) by an affine matrix.
-        public static float3 transform(float4x4 m, float3 p) => mul(m, new float4(p, 1f)).xyz;
 
         public static uint hash(int2 v)
         {

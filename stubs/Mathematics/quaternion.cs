@@ -26,12 +26,6 @@ namespace Unity.Mathematics
             return new quaternion(0f, MathF.Sin(angle * 0.5f), 0f, MathF.Cos(angle * 0.5f));
         }
 
-        public static quaternion AxisAngle(float3 axis, float angle)
-        {
-            float3 n = math.normalize(axis) * MathF.Sin(angle * 0.5f);
-            return new quaternion(n.x, n.y, n.z, MathF.Cos(angle * 0.5f));
-        }
-
         // Rotation whose +z goes to forward and whose +y leans toward up; both are expected to be non-zero and not parallel.
         public static quaternion LookRotation(float3 forward, float3 up)
         {

@@ -141,15 +141,5 @@ namespace UnityEngine
         {
             _keywords.Add(keyword);
         }
-
-        public void DisableKeyword(string keyword)
-        {
-            _keywords.Remove(keyword);
-        }
-
-        public bool IsKeywordEnabled(string keyword)
-        {
-            return _keywords.Contains(keyword);
-        }
     }
 }

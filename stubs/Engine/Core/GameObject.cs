@@ -30,15 +30,11 @@ namespace UnityEngine
 
         public string tag { get; set; } = "Untagged";
 
-        public int layer { get; set; }
-
         public bool activeSelf => _activeSelf;
 
         public bool activeInHierarchy => _activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
         public SceneManagement.Scene scene => new SceneManagement.Scene(Scene);
-
-        public bool CompareTag(string value) => tag == value;
 
         public void SetActive(bool value)
         {

@@ -44,8 +44,6 @@ namespace UnityEngine
 
         public HideFlags hideFlags { get; set; }
 
-        public int GetInstanceID() => _instanceId;
-
         public static bool operator ==(Object a, Object b)
         {
             bool aNull = a is null || a.IsDestroyed;
@@ -73,14 +71,6 @@ namespace UnityEngine
             if (obj != null)
             {
                 Engine.QueueDestroy(obj);
-            }
-        }
-
-        public static void DestroyImmediate(Object obj)
-        {
-            if (obj != null)
-            {
-                Engine.DestroyNow(obj);
             }
         }
 

@@ -21,8 +21,6 @@ namespace UnityEngine
         // Script commands the host adds (name → handler of the command's arguments).
         public static readonly Dictionary<string, Action<string[]>> Commands = new Dictionary<string, Action<string[]>>();
 
-        public static bool HasQuit => Application.QuitRequested;
-
         // Adds a scene to the build settings; build lays out its objects (they wake up once all are built).
         public static void AddScene(string name, Action build)
         {
