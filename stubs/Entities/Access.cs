@@ -97,8 +97,6 @@ namespace Unity.Entities
 
         public int Length => _items.Count;
 
-        public bool IsEmpty => _items.Count == 0;
-
         public T this[int index]
         {
             get => _items[index];
@@ -111,10 +109,6 @@ namespace Unity.Entities
             return _items.Count - 1;
         }
 
-        public void RemoveAt(int index) => _items.RemoveAt(index);
-
         public void Clear() => _items.Clear();
-
-        public T[] ToArray() => _items.ToArray();
     }
 }

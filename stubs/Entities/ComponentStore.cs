@@ -60,8 +60,6 @@ namespace Unity.Entities
         protected abstract void CopyValue(int from, int to);
 
         internal abstract void SetBoxed(int index, object value);
-
-        internal abstract object GetBoxed(int index);
     }
 
     internal class ComponentStore<T> : ComponentStore
@@ -88,8 +86,6 @@ namespace Unity.Entities
         protected override void CopyValue(int from, int to) => Data[to] = Data[from];
 
         internal override void SetBoxed(int index, object value) => Data[index] = (T)value;
-
-        internal override object GetBoxed(int index) => Data[index];
     }
 
     // A dynamic buffer per entity; instantiating copies the elements.

@@ -77,17 +77,6 @@ namespace Unity.Entities
                 return;
             }
 
-            if (HasBuffer<LinkedEntityGroup>(entity))
-            {
-                foreach (LinkedEntityGroup linked in GetBuffer<LinkedEntityGroup>(entity).ToArray())
-                {
-                    if (linked.Value != entity)
-                    {
-                        DestroyEntity(linked.Value);
-                    }
-                }
-            }
-
             World.FreeEntity(entity.Index);
         }
 

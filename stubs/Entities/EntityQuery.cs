@@ -156,8 +156,6 @@ namespace Unity.Entities
 
         public int CalculateEntityCount() => Matches().Count;
 
-        public bool IsEmpty => Matches().Count == 0;
-
         public bool IsEmptyIgnoreFilter
         {
             get

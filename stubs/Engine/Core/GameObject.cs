@@ -76,11 +76,6 @@ namespace UnityEngine
             return default;
         }
 
-        public Component GetComponent(Type type)
-        {
-            return Components.Find(type.IsInstanceOfType);
-        }
-
         public T[] GetComponents<T>()
         {
             var found = new List<T>();
