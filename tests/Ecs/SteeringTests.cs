@@ -66,11 +66,15 @@ namespace ProjSun.Tests.Ecs
         {
             var level = new Level().Land(-20f, -20f, 20f, 20f).PenguinPrefab().Load();
             Entity a = level.Penguin(3f, 3f), b = level.Penguin(3.4f, 3f);
+            Entity c = level.Penguin(-3f, -3f), d = level.Penguin(-3f, -3f);
             level.Step(2);
 
             // 3 × (0.8² − 0.4²) / 0.8² = 2.25, away from the other penguin.
             Level.Near(new float3(-2.25f, 0f, 0f), level.Get<PenguinRepulsionForce>(a).Value);
             Level.Near(new float3(2.25f, 0f, 0f), level.Get<PenguinRepulsionForce>(b).Value);
+            // Stacked penguins part too, at full strength and to opposite sides.
+            Level.Near(new float3(-3f, 0f, 0f), level.Get<PenguinRepulsionForce>(c).Value);
+            Level.Near(new float3(3f, 0f, 0f), level.Get<PenguinRepulsionForce>(d).Value);
         }
     }
 }

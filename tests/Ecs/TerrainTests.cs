@@ -28,12 +28,14 @@ namespace ProjSun.Tests.Ecs
             var level = new Level().Land(-10f, -10f, 10f, 10f)
                 .Terrain("Rock", true, 0f, new Vector2(2f, 2f), new Vector2(4f, 2f), new Vector2(4f, 4f), new Vector2(2f, 4f))
                 .PenguinPrefab().Load();
-            Entity outside = level.Penguin(1.5f, 3f), inside = level.Penguin(2.2f, 3f);
+            Entity outside = level.Penguin(1.5f, 3f), inside = level.Penguin(2.2f, 3f), deep = level.Penguin(3f, 3f);
             level.Step(1);
 
             // 20 × (0.8² − d²) / 0.8² away from the edge x = 2, toward −x on both sides.
             Level.Near(new float3(-12.1875f, 0f, 0f), level.Get<TerrainRepulsionForce>(outside).Value);
             Level.Near(new float3(-18.75f, 0f, 0f), level.Get<TerrainRepulsionForce>(inside).Value);
+            // Deeper than the radius (1 from every edge; x = 2 is found first): 20 × (1 − 0.8²) / 0.8², still out.
+            Level.Near(new float3(-11.25f, 0f, 0f), level.Get<TerrainRepulsionForce>(deep).Value);
         }
 
         [Fact]

@@ -47,7 +47,7 @@ namespace ProjSun.ECS.Systems
                 return;
 
             // Create the grid with one slot per penguin.
-            var grid = new NativeParallelMultiHashMap<uint, float3>(penguinCount, Allocator.TempJob);
+            var grid = new NativeParallelMultiHashMap<uint, GridEntry>(penguinCount, Allocator.TempJob);
 
             // Phase 1: Build Grid
             var buildGridJob = new BuildGrid
@@ -149,15 +149,24 @@ namespace ProjSun.ECS.Systems
             return math.hash(GridCell(position));
         }
 
+        /// <summary>
+        /// A penguin in the grid: the entity tells it from another penguin at the same position.
+        /// </summary>
+        struct GridEntry
+        {
+            public Entity Entity;
+            public float3 Position;
+        }
+
         [BurstCompile]
         [WithAll(typeof(PenguinTag))]
         partial struct BuildGrid : IJobEntity
         {
-            public NativeParallelMultiHashMap<uint, float3> Grid;
+            public NativeParallelMultiHashMap<uint, GridEntry> Grid;
 
-            void Execute(in LogicalPosition position)
+            void Execute(Entity entity, in LogicalPosition position)
             {
-                Grid.Add(GridCellHash(position.Value.xy), position.Value);
+                Grid.Add(GridCellHash(position.Value.xy), new GridEntry { Entity = entity, Position = position.Value });
             }
         }
 
@@ -166,11 +175,11 @@ namespace ProjSun.ECS.Systems
         partial struct CalculatePhysicsRepulsion : IJobEntity
         {
             [ReadOnly]
-            public NativeParallelMultiHashMap<uint, float3> Grid;
+            public NativeParallelMultiHashMap<uint, GridEntry> Grid;
             public float Radius;
             public float Strength;
 
-            void Execute(in LogicalPosition position, ref PenguinRepulsionForce repulsion)
+            void Execute(Entity entity, in LogicalPosition position, ref PenguinRepulsionForce repulsion)
             {
                 repulsion.Value = float3.zero;
 
@@ -178,23 +187,26 @@ namespace ProjSun.ECS.Systems
 
                 foreach (var key in NearbyCells(position.Value.xy, Radius))
                 {
-                    if (Grid.TryGetFirstValue(key, out var neighborPos, out var it))
+                    if (Grid.TryGetFirstValue(key, out var neighbor, out var it))
                     {
                         do
                         {
                             // Skip self
-                            if (position.Value.Equals(neighborPos))
+                            if (entity == neighbor.Entity)
                                 continue;
 
+                            float3 neighborPos = neighbor.Position;
                             float distSqr = math.distancesq(position.Value, neighborPos);
                             if (distSqr > rSqr)
                                 continue;
 
                             float t = (rSqr - distSqr) / rSqr; // weight 0..1
-                            float3 direction = math.normalize(position.Value - neighborPos);
+                            // Penguins at the same position part along x, each to the side its entity index gives.
+                            float3 direction = math.normalizesafe(position.Value - neighborPos,
+                                new float3(entity.Index < neighbor.Entity.Index ? -1f : 1f, 0f, 0f));
                             repulsion.Value += direction * t * Strength;
                         }
-                        while (Grid.TryGetNextValue(out neighborPos, ref it));
+                        while (Grid.TryGetNextValue(out neighbor, ref it));
                     }
                 }
             }

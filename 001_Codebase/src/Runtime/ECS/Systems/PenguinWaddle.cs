@@ -64,7 +64,7 @@ namespace ProjSun.ECS.Systems
                     float3 surfaceNormal = direction.Direction;
                     
                     rotation = quaternion.LookRotation(-downDir, surfaceNormal);
-                    transform.Value = float4x4.TRS(worldPos, rotation, new float3(1, 1, 1));
+                    transform.Value = float4x4.TRS(worldPos, rotation, scale.Value);
                     return;
                 }
 

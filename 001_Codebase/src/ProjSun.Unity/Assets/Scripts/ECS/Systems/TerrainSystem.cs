@@ -68,6 +68,7 @@ namespace ProjSun.ECS.Systems
             // for the new scene's Terrain components.
             if (currentHandle != _activeSceneHandle)
             {
+                state.Dependency.Complete();
                 ResetTerrainData();
                 _activeSceneHandle = currentHandle;
             }
@@ -78,6 +79,7 @@ namespace ProjSun.ECS.Systems
             {
                 if (_initialized && !levelLoadState.IsTerrainReady)
                 {
+                    state.Dependency.Complete();
                     ResetTerrainData();
                 }
 
@@ -329,7 +331,8 @@ namespace ProjSun.ECS.Systems
                     direction = -direction;
                 }
 
-                float strength = (Radius * Radius - distancesq) / (Radius * Radius);
+                // Deeper inside than the radius the strength grows with the depth, so the force still pushes out.
+                float strength = math.abs(Radius * Radius - distancesq) / (Radius * Radius);
 
                 var force2f = direction * strength * Strength;
 

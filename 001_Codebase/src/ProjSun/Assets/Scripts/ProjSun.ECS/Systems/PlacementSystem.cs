@@ -107,8 +107,8 @@ namespace ProjSun.ECS.Systems
                 }
             }
 
-            // Flush processed (or rejected) requests to keep queue bounded.
-            requests.Clear();
+            // Flush processed (or rejected) requests to keep queue bounded. Instantiate invalidated the buffer handle.
+            SystemAPI.GetBuffer<PlacementRequest>(prefabsEntity).Clear();
 
             if (budgetsChanged)
             {
