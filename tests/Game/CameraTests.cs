@@ -24,9 +24,9 @@ namespace ProjSun.Tests.Game
             Assert.Equal("camera (18.00, 25.00, -26.00) euler (45.00, 0.00, 0.00)", camera[1]);
             Assert.Equal("camera (15.00, 25.00, -26.00) euler (45.00, 0.00, 0.00)", camera[2]);
             Assert.Equal("camera (15.00, 16.51, -17.51) euler (45.00, 0.00, 0.00)", camera[3]);
-            Assert.Equal("camera (15.00, 45.00, -80.00) euler (45.00, 0.00, 0.00)", camera[4]);
-            Assert.Equal("camera (15.00, 45.00, -80.00) euler (45.00, 9.00, 0.00)", camera[5]);
-            Assert.Equal("camera (15.00, 45.00, -80.00) euler (20.00, 9.00, 0.00)", camera[6]);
+            Assert.Equal("camera (15.00, 45.00, -46.00) euler (45.00, 0.00, 0.00)", camera[4]);
+            Assert.Equal("camera (15.00, 45.00, -46.00) euler (45.00, 9.00, 0.00)", camera[5]);
+            Assert.Equal("camera (15.00, 45.00, -46.00) euler (20.00, 9.00, 0.00)", camera[6]);
         }
     }
 }

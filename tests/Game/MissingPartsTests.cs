@@ -5,15 +5,19 @@ using ProjSun.ECS.Authoring;
 using ProjSun.ECS.Components;
 using ProjSun.Scene;
 using ProjSun.Tests.Ecs;
+using ProjSun.UI;
 using UI;
 using Unity.Entities;
 using Unity.Scenes;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 namespace ProjSun.Tests.Game
 {
-    // Error paths that the example's scenes never reach (they always hold these parts): scenes built here, in-process.
+    // Paths that the example's scenes never reach (they always hold these parts, and no scene its own goal menu or an
+    // override, nor does anything destroy the coordinator): scenes built here, in-process.
     [Collection("Engine")]
     public class MissingPartsTests
     {
@@ -82,6 +86,46 @@ namespace ProjSun.Tests.Game
             using EntityQuery query = entityManager.CreateEntityQuery(typeof(TutorialRuntimeState));
             TutorialRuntimeState state = query.GetSingleton<TutorialRuntimeState>();
             Assert.True(state.AllowSpawning && state.AllowPenguinSimulation);
+        }
+
+        [Fact]
+        public void ASceneGoalMenuLoadsItsOverrideAndAPersistentOneTakesOverWhenItGoes()
+        {
+            Player.Reset();
+            Button nextLevel = null;
+            Player.AddScene("Level_1", () =>
+            {
+                var menu = new GameObject("GoalMenu").AddComponent<GoalReachedMenuController>();
+                typeof(GoalReachedMenuController).GetField("NextLeveloverride", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(menu, "Level_3");
+                nextLevel = new GameObject("NextLevel").AddComponent<Button>();
+                nextLevel.transform.SetParent(new GameObject("GoalReached").transform);
+            });
+            Player.AddScene("Level_2", () => { });
+            GameObject goalReached = null;
+            Player.AddScene("Level_3", () => goalReached = new GameObject("GoalReached"));
+
+            Player.Start();
+            Player.Frames(1);
+            nextLevel.onClick.Invoke(); // no SceneTransitionManager: the menu loads the scene itself
+            Player.Frames(1);
+
+            Assert.Equal("Level_3", SceneManager.GetActiveScene().name);
+            Assert.False(goalReached.activeSelf); // hidden by the persistent controller until a penguin arrives
+        }
+
+        [Fact]
+        public void ADestroyedLevelLoadCoordinatorIsReplacedAndTheNextLevelGetsReady()
+        {
+            Player.Reset();
+            Player.AddScene("Level_1", () => { });
+            Player.Start();
+
+            Object.Destroy(Object.FindFirstObjectByType<LevelLoadCoordinator>().gameObject);
+            Player.Frames(1);
+            SceneManager.LoadScene("Level_1");
+            Player.Frames(5);
+
+            Assert.True(LevelLoadCoordinator.IsCurrentSceneReady);
         }
     }
 }

@@ -33,9 +33,9 @@ namespace ProjSun.Scene
             Instance?.BeginSceneLoadInternal();
         }
 
-        private static void EnsureBootstrapInstance()
+        private static void EnsureBootstrapInstance(LevelLoadCoordinator destroyed = null)
         {
-            if (_isQuitting || FindExistingInstance() != null)
+            if (_isQuitting || FindExistingInstance(destroyed) != null)
             {
                 return;
             }
@@ -45,10 +45,11 @@ namespace ProjSun.Scene
             bootstrap.AddComponent<LevelLoadCoordinator>();
         }
 
-        private static LevelLoadCoordinator FindExistingInstance()
+        // The coordinator being destroyed is still found while its OnDestroy runs: it does not count.
+        private static LevelLoadCoordinator FindExistingInstance(LevelLoadCoordinator destroyed)
         {
             LevelLoadCoordinator[] loaded = Resources.FindObjectsOfTypeAll<LevelLoadCoordinator>();
-            return loaded.Length > 0 ? loaded[0] : null;
+            return System.Array.Find(loaded, coordinator => coordinator != destroyed);
         }
 
         private void Awake()
@@ -92,7 +93,7 @@ namespace ProjSun.Scene
 
             if (Application.isPlaying && !_isQuitting)
             {
-                EnsureBootstrapInstance();
+                EnsureBootstrapInstance(this);
             }
         }
 
@@ -123,6 +124,12 @@ namespace ProjSun.Scene
 
         private void StartReadinessTracking(UnityEngine.SceneManagement.Scene scene)
         {
+            // Readiness follows the active scene; a scene loaded additively beside it leaves it as it is.
+            if (scene.handle != SceneManager.GetActiveScene().handle)
+            {
+                return;
+            }
+
             _readinessVersion++;
             IsCurrentSceneReady = false;
             SetLevelLoadState(isReady: false, isTerrainReady: false);

@@ -58,17 +58,18 @@ namespace ProjSun.UI
             EnsureBootstrapInstance();
         }
 
-        private static GoalReachedMenuController FindExistingInstance()
+        private static GoalReachedMenuController FindExistingInstance(GoalReachedMenuController destroyed)
         {
             // FindObjectsOfType only returns loaded scene objects, so it misses
             // persistent controllers living in the DDOL scene. Resources includes those hidden runtime instances.
+            // The controller being destroyed is still found while its OnDestroy runs: it does not count.
             var candidates = Resources.FindObjectsOfTypeAll<GoalReachedMenuController>();
-            return candidates.Length > 0 ? candidates[0] : null;
+            return System.Array.Find(candidates, candidate => candidate != destroyed);
         }
 
-        private static void EnsureBootstrapInstance()
+        private static void EnsureBootstrapInstance(GoalReachedMenuController destroyed = null)
         {
-            if (_isQuitting || FindExistingInstance() != null)
+            if (_isQuitting || FindExistingInstance(destroyed) != null)
             {
                 return;
             }
@@ -134,7 +135,7 @@ namespace ProjSun.UI
             Instance = null;
             if (Application.isPlaying && !_isQuitting && !IsPersistentRuntimeInstance)
             {
-                EnsureBootstrapInstance();
+                EnsureBootstrapInstance(this);
             }
         }
 
@@ -230,7 +231,7 @@ namespace ProjSun.UI
             }
             else
             {
-                SceneManager.LoadScene(_nextSceneBuildIndex, LoadSceneMode.Single);
+                SceneManager.LoadScene(_nextSceneName, LoadSceneMode.Single);
             }
 
         }

@@ -63,6 +63,11 @@ namespace ProjSun.Gameplay
 
         private void Update()
         {
+            if (_bridge == null)
+            {
+                return;
+            }
+
             if (_bearUses)
             {
                 _bearUses.text = $"{_bridge.AttractorLimit}";

@@ -112,7 +112,12 @@ namespace ProjSun.Gameplay
                 return;
 
             float steps = scrollY / 120f;
-            transform.position += transform.forward * (steps * ZoomStep);
+            var zoom = transform.forward * (steps * ZoomStep);
+            // Shorten the step to what the height limits allow, so the camera stops instead of sliding on.
+            float height = Mathf.Clamp(transform.position.y + zoom.y, MinHeight, MaxHeight);
+            if (zoom.y != 0f)
+                zoom *= (height - transform.position.y) / zoom.y;
+            transform.position += zoom;
         }
 
         private void HandleRotation(UnityEngine.InputSystem.Keyboard keyboard)

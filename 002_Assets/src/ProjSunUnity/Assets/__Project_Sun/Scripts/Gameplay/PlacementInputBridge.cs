@@ -74,8 +74,8 @@ namespace ProjSun.Gameplay
 
         public void ToggleKind(InfluencerKind kind)
         {
-            if (!IsPlacementAllowed(kind)) return;
             if (_selectedKind == kind) { ClearSelection(); return; }
+            if (!IsPlacementAllowed(kind)) return;
             if (kind == InfluencerKind.Slide && _selectedKind != InfluencerKind.Slide)
                 _slideYawOverrideDegrees = null;
             _selectedKind = kind;
