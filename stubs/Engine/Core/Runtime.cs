@@ -204,13 +204,6 @@ namespace UnityEngine
     }
 }
 
-namespace UnityEngine.Scripting
-{
-    public sealed class PreserveAttribute : Attribute
-    {
-    }
-}
-
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();

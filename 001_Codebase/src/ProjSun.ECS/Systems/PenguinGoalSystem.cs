@@ -69,8 +69,7 @@ namespace ProjSun.ECS.Systems
                 GameplayStateLookup = SystemAPI.GetComponentLookup<GameplayState>()
             }.Schedule(state.Dependency);
 
-            var reachedCountDependency = reachedCount.Dispose(state.Dependency);
-            state.Dependency = reachedCountDependency;
+            state.Dependency = reachedCount.Dispose(state.Dependency);
         }
 
         [BurstCompile]

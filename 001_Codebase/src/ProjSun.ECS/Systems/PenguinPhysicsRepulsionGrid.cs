@@ -4,7 +4,6 @@ using Unity.Collections;
 using Unity.Entities;
 using Unity.Jobs;
 using Unity.Mathematics;
-using UnityEngine.Scripting;
 using UnityEngine;
 using Unity.Burst.Intrinsics;
 
@@ -18,15 +17,9 @@ namespace ProjSun.ECS.Systems
     [UpdateBefore(typeof(PenguinMovementSystem))]
     public partial struct PenguinPhysicsRepulsionGrid : ISystem
     {
-        static readonly int cellSize;
+        static readonly int cellSize = 7;
         
         EntityQuery _penguinQuery;
-
-        [Preserve]
-        static PenguinPhysicsRepulsionGrid()
-        {
-            cellSize = 7;
-        }
 
         [BurstCompile]
         public void OnCreate(ref SystemState state)
@@ -85,8 +78,7 @@ namespace ProjSun.ECS.Systems
             int2 center = GridCell(position);
 
             // Always include center cell
-            uint centerHash = math.hash(center);
-            nearby.Add(centerHash);
+            nearby.Add(math.hash(center));
 
             float2 local = position - (float2)center * cellSize;
             
@@ -98,43 +90,35 @@ namespace ProjSun.ECS.Systems
 
             if (left)
             {
-                uint hash = math.hash(center + new int2(-1, 0));
-                nearby.Add(hash);
+                nearby.Add(math.hash(center + new int2(-1, 0)));
             }
             if (right)
             {
-                uint hash = math.hash(center + new int2(1, 0));
-                nearby.Add(hash);
+                nearby.Add(math.hash(center + new int2(1, 0)));
             }
             if (bottom)
             {
-                uint hash = math.hash(center + new int2(0, -1));
-                nearby.Add(hash);
+                nearby.Add(math.hash(center + new int2(0, -1)));
             }
             if (top)
             {
-                uint hash = math.hash(center + new int2(0, 1));
-                nearby.Add(hash);
+                nearby.Add(math.hash(center + new int2(0, 1)));
             }
             if (left && bottom)
             {
-                uint hash = math.hash(center + new int2(-1, -1));
-                nearby.Add(hash);
+                nearby.Add(math.hash(center + new int2(-1, -1)));
             }
             if (left && top)
             {
-                uint hash = math.hash(center + new int2(-1, 1));
-                nearby.Add(hash);
+                nearby.Add(math.hash(center + new int2(-1, 1)));
             }
             if (right && bottom)
             {
-                uint hash = math.hash(center + new int2(1, -1));
-                nearby.Add(hash);
+                nearby.Add(math.hash(center + new int2(1, -1)));
             }
             if (right && top)
             {
-                uint hash = math.hash(center + new int2(1, 1));
-                nearby.Add(hash);
+                nearby.Add(math.hash(center + new int2(1, 1)));
             }
 
             return nearby;

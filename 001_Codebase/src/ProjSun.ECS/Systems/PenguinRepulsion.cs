@@ -51,12 +51,7 @@ namespace ProjSun.ECS.Systems
             }.Schedule(state.Dependency);
 
             // 2. Sort
-            JobHandle sortHandle;
-            {
-                var sortJob = penguinPositions.SortJob(new SortByX());
-                sortHandle = sortJob.Schedule(state.Dependency);
-                state.Dependency = sortHandle;
-            }
+            state.Dependency = penguinPositions.SortJob(new SortByX()).Schedule(state.Dependency);
 
             // 3. Repulsion Job
             NativeArray<int> indicesArray = new NativeArray<int>(penguinCount, Allocator.TempJob);
