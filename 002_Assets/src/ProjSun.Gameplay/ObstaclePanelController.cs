@@ -48,7 +48,7 @@ namespace ProjSun.Gameplay
             WireButton(_bearIcon,        InfluencerKind.Attractor);
             WireButton(_killerWhaleIcon, InfluencerKind.Repulsor);
             WireButton(_iceSlideIcon,    InfluencerKind.Slide  );
-            WireButton(_resetButton,     () => Scene.SceneTransitionManager.Instance.RestartCurrentScene());
+            WireButton(_resetButton,     () => SceneTransitionManager.Instance.RestartCurrentScene());
 
             // Find the placement bridge in the scene and subscribe to selection changes
             _bridge = FindFirstObjectByType<PlacementInputBridge>();

@@ -8,7 +8,7 @@ namespace ProjSun.ECS.Authoring {
         [Min(0.1f)]
         public float Radius = 2.5f;
 
-        private class SpawnerBaker : Baker<LevelTargetAuthoring> {
+        private class LevelTargetBaker : Baker<LevelTargetAuthoring> {
             public override void Bake(LevelTargetAuthoring authoring) {
                 var entity = GetEntity(TransformUsageFlags.None);
 

@@ -90,11 +90,11 @@ namespace ProjSun.ECS.Systems
             public NativeArray<SlideVolume> Volumes;
 
             private void Execute(
-                in LogicalPosition transform,
+                in LogicalPosition position,
                 EnabledRefRW<OnSlide> onSlideEnabled,
                 ref OnSlide onSlide)
             {
-                float3 pos = transform.Value;
+                float3 pos = position.Value;
                 bool inSlide = false;
                 float3 slideDir = float3.zero;
                 float speedMul = 1.0f;

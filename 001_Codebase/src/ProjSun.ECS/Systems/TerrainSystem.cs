@@ -255,9 +255,9 @@ namespace ProjSun.ECS.Systems
                 ref TerrainRepulsionForce terrainForce,
                 ref LocalTerrainHeight terrainHeight)
             {
-                float2 petPos = position.Value.xz;
+                float2 penguinPos = position.Value.xz;
                 bool wasInWater = state.IsInWater;
-                bool isInWater = false;
+                bool isOnLand = false;
 
                 // Reset accumulated force every frame.
                 terrainForce.Value = float3.zero;
@@ -267,22 +267,22 @@ namespace ProjSun.ECS.Systems
                 {
                     var piece = Pieces[i];
 
-                    if (piece.Bounds.Contains(petPos))
+                    if (piece.Bounds.Contains(penguinPos))
                     {
                         float2 closestPoint = float2.zero;
                         ClosestPointOnPolygon(
-                            ref petPos, in Points,
+                            ref penguinPos, in Points,
                             piece.PointStart, piece.PointCount,
                             ref closestPoint);
 
-                        bool isTerrainTouched = math.distancesq(petPos, closestPoint) < (FallInWaterOffset * FallInWaterOffset);
+                        bool isTerrainTouched = math.distancesq(penguinPos, closestPoint) < (FallInWaterOffset * FallInWaterOffset);
 
                         if (!wasInWater)
                         {
-                            if (isTerrainTouched || PointInPolygon(ref petPos, in Points,
+                            if (isTerrainTouched || PointInPolygon(ref penguinPos, in Points,
                                  piece.PointStart, piece.PointCount))
                             {
-                                isInWater = true;
+                                isOnLand = true;
 
                                 terrainHeight.Value =
                                     math.max(terrainHeight.Value, piece.HeightOffset);
@@ -292,18 +292,18 @@ namespace ProjSun.ECS.Systems
                         if (piece.IsObstacle || wasInWater)
                         {
                             float3 force = float3.zero;
-                            bool inside = PointInPolygon(ref petPos, in Points,
+                            bool inside = PointInPolygon(ref penguinPos, in Points,
                                 piece.PointStart, piece.PointCount);
 
                             CalculateTerrainRepulsionForce(
-                                ref petPos, ref closestPoint, ref force, inside);
+                                ref penguinPos, ref closestPoint, ref force, inside);
 
                             terrainForce.Value += force;
                         }
                     }
                 }
 
-                state.IsInWater = !isInWater;
+                state.IsInWater = !isOnLand;
             }
 
             [BurstCompile]
