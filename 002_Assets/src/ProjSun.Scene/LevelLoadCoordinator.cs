@@ -157,7 +157,7 @@ namespace ProjSun.Scene
             GameObject probeObject = new GameObject("__LevelSceneReadyProbe");
             SceneManager.MoveGameObjectToScene(probeObject, scene);
             LevelSceneReadyProbe probe = probeObject.AddComponent<LevelSceneReadyProbe>();
-            probe.Initialize((int)scene.handle, readinessVersion);
+            probe.Initialize(scene.handle, readinessVersion);
         }
 
         private void HandleSceneReady(int sceneHandle, int readinessVersion)
